@@ -7,7 +7,6 @@ using MultiPlug.Ext.CFX.Controllers.Settings;
 using MultiPlug.Ext.CFX.Controllers.Settings.CFXEndpoint;
 using MultiPlug.Ext.CFX.Controllers.Settings.Home;
 using MultiPlug.Ext.CFX.Controllers.Assets;
-using MultiPlug.Ext.CFX.Exchange;
 using MultiPlug.Ext.CFX.Models.Load;
 using MultiPlug.Ext.CFX.Models.Settings;
 using MultiPlug.Ext.CFX.Properties;

@@ -92,6 +92,7 @@ namespace MultiPlug.Ext.CFX.Controllers.Settings.CFXEndpoint
                             {
                                 sub.Guid = System.Guid.NewGuid().ToString();
                                 MessaegPublish.Properties.Subscriptions.Add(sub);
+                                MessaegPublish.Attach(sub);
                             }
                         }
                         break;
