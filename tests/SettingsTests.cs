@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using CFX.Production;
 using MultiPlug.Base.Exchange;
 using MultiPlug.Base.Http;
@@ -87,6 +88,17 @@ namespace MultiPlug.Ext.CFX.Tests
 
             Post(Publish, "S[0][guid]", M, "S[0][subid][" + Added.Guid + "]", "event.1", "S[0][subid][new]", "event.2");
             Assert.Equal(new[] { "event.1", "event.2" }, Publisher.Subscriptions.Select(s => s.Id));
+
+            CFXMessagePublishProperties Cyclic = new CFXMessagePublishProperties();
+            Thread Expand = new Thread(() => Cyclic.MessageType = typeof(Part)) { IsBackground = true };
+            Expand.Start();
+            Assert.True(Expand.Join(10000), "a type that refers to itself is expanded once");
+            Assert.Equal(new[] { "Part", "Part" }, Cyclic.MessageTypeProperties.Select(p => p.Name));
+        }
+
+        private class Part
+        {
+            public Part Next { get; set; }
         }
 
         [Fact]

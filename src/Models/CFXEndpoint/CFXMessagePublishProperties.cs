@@ -61,11 +61,13 @@ namespace MultiPlug.Ext.CFX.Models.CFXEndpoint
                     Types = MessageTypeChildren.ToArray()
                 });
 
-                // Nested levels
+                // Nested levels; each type is expanded once, so types that refer back end the loop
+                List<Type> ExpandedTypes = new List<Type>();
                 while (ChildTypes.Any())
                 {
                     List<Type> Children = ChildTypes;
                     ChildTypes = new List<Type>();
+                    ExpandedTypes.AddRange(Children);
 
                     foreach (Type typ in Children)
                     {
@@ -77,7 +79,7 @@ namespace MultiPlug.Ext.CFX.Models.CFXEndpoint
                             properties.Add(new MessageTypeChildren { Name = prop.Name, Type = prop.PropertyType.Name });
                             if (prop.PropertyType.IsEnum || (prop.PropertyType.IsClass && !prop.PropertyType.IsPrimitive && prop.PropertyType != typeof(string)))
                             {
-                                if (!ChildTypes.Contains(prop.PropertyType))
+                                if (!ChildTypes.Contains(prop.PropertyType) && !ExpandedTypes.Contains(prop.PropertyType))
                                 {
                                     ChildTypes.Add(prop.PropertyType);
                                 }
