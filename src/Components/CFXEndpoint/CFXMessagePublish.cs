@@ -17,10 +17,6 @@ namespace MultiPlug.Ext.CFX.Components.CFXEndpoint
     /// </summary>
     public class CFXMessagePublish
     {
-        public CFXMessagePublish()
-        {
-        }
-
         [DataMember]
         public CFXMessagePublishProperties Properties { get; set; } = new CFXMessagePublishProperties { Subscriptions = new List<Subscription>() };
 
