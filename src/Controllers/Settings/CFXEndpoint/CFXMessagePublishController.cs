@@ -79,20 +79,20 @@ namespace MultiPlug.Ext.CFX.Controllers.Settings.CFXEndpoint
                 foreach (CFXEndpointComponent EndPoint in Core.Instance.CFXEndpoints)
                 {
 
-                    CFXMessagePublish MessaegPublish = EndPoint.Properties.Messages.FirstOrDefault(m => m.Properties.Guid == Id.Value);
+                    CFXMessagePublish MessagePublish = EndPoint.Properties.Messages.FirstOrDefault(m => m.Properties.Guid == Id.Value);
 
-                    if (MessaegPublish != null)
+                    if (MessagePublish != null)
                     {
                         foreach (Subscription sub in Form)
                         {
                             // Subscriptions whose posted Guid is not already present get a fresh
                             // Guid and are added. Existing ones are left unchanged rather than
                             // updated.
-                            if (MessaegPublish.Properties.Subscriptions.FirstOrDefault(s => s.Guid == sub.Guid) == null)
+                            if (MessagePublish.Properties.Subscriptions.FirstOrDefault(s => s.Guid == sub.Guid) == null)
                             {
                                 sub.Guid = System.Guid.NewGuid().ToString();
-                                MessaegPublish.Properties.Subscriptions.Add(sub);
-                                MessaegPublish.Attach(sub);
+                                MessagePublish.Properties.Subscriptions.Add(sub);
+                                MessagePublish.Attach(sub);
                             }
                         }
                         break;
