@@ -109,17 +109,17 @@ namespace MultiPlug.Ext.CFX.Controllers.Settings.CFXEndpoint
         /// </summary>
         private List<Subscription> PopulateSubscriptions(List<KeyValuePair<MatchCollection, string>> theForm)
         {
-            List<KeyValuePair<MatchCollection, string>> ListOfCms = theForm.FindAll(m => m.Key[1].Groups[1].Value == "subid");
+            List<KeyValuePair<MatchCollection, string>> SubscriptionFields = theForm.FindAll(m => m.Key[1].Groups[1].Value == "subid");
 
-            if (ListOfCms == null)
+            if (SubscriptionFields == null)
             {
                 return new List<Subscription>();
             }
 
-            return ListOfCms.Select(cm => new Subscription
+            return SubscriptionFields.Select(field => new Subscription
             {
-                Guid = cm.Key[2].Groups[1].Value,
-                Id = cm.Value
+                Guid = field.Key[2].Groups[1].Value,
+                Id = field.Value
             }).ToList();
         }
     }
