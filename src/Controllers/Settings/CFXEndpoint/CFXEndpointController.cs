@@ -33,10 +33,9 @@ namespace MultiPlug.Ext.CFX.Controllers.Settings.CFXEndpoint
 
             if (Properties == null)
             {
-                string NewGuid = System.Guid.NewGuid().ToString();
                 Properties = new CFXEndpointProperties
                 {
-                    Guid = NewGuid,
+                    Guid = System.Guid.NewGuid().ToString(),
                     Url = "",
                     Handle = "",
                     Username = "",
