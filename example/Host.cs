@@ -49,7 +49,7 @@ namespace MultiPlug.Ext.CFX.Example
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
-                    Context.Response.StatusCode = 500;
+                    Context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                     Context.Response.Close();
                 }
             }
